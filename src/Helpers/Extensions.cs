@@ -1,0 +1,12 @@
+using System;
+
+namespace LormeDor.Front.Plugin.RENROREX.Helpers
+{
+    public static class Extensions
+    {
+        public static decimal Round(this decimal number, int numberSigns)
+        {
+            return Math.Round(number, numberSigns, MidpointRounding.AwayFromZero);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace LormeDor.Front.Plugin.RENROREX.Models
+{
+    public enum Interval
+    {
+        Morning,
+        Day,
+        Evening,
+        Night
+    }
+}
