@@ -143,7 +143,7 @@ namespace LormeDor.Front.Plugin.RENROREX
                 var timeReportToWrite = OlapConvertDataHelper.TimeIntervalOlapToWrite(apiResultTimeIntervalReport);
 
                 // Write files .csv
-                var csvHelper = new CsvHelper();
+                var csvHelper = new Helpers.CsvHelper();
 
                 csvHelper.WriteCsv(generalReportToWrite, "GeneralReport",false);
                 csvHelper.WriteCsv(dishReportToWrite, "DishReport",false);

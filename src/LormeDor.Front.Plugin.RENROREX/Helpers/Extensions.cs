@@ -4,7 +4,7 @@ namespace LormeDor.Front.Plugin.RENROREX.Helpers
 {
     public static class Extensions
     {
-        public static decimal Round(this decimal number, int numberSigns)
+        public static decimal Round(this decimal number, int numberSigns = 0)
         {
             return Math.Round(number, numberSigns, MidpointRounding.AwayFromZero);
         }
