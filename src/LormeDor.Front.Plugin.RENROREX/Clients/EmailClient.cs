@@ -34,7 +34,7 @@ namespace LormeDor.Front.Plugin.RENROREX.Clients
                     mail.Subject = $"{DateTime.Now:dd-MM-yyyy} выгрузка из iiko";
                     mail.IsBodyHtml = true;
 
-                    using (SmtpClient smtp = new SmtpClient("smtp.yandex.ru", 587))
+                    using (SmtpClient smtp = new SmtpClient(Settings.Default.EmailSmtpServer, Settings.Default.EmailSmtpPort))
                     {
                         smtp.Credentials = new NetworkCredential(Settings.Default.EmailClientLogin, Settings.Default.EmailClientPass);
                         smtp.EnableSsl = true;

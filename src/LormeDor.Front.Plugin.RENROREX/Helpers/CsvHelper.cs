@@ -14,7 +14,7 @@ namespace LormeDor.Front.Plugin.RENROREX.Helpers
         public void WriteCsv(IEnumerable<object> dataToWrite, string reportName, bool isDataList)
         {
             var dataPath = PluginContext.Integration.GetDataStorageDirectoryPath();
-            var file = $@"{dataPath}\{reportName}{DateTime.Now.ToString("dd-MM-yyyyTHH-mm")}.csv";
+            var file = Path.Combine(dataPath, $"{reportName}{DateTime.Now.ToString("dd-MM-yyyyTHH-mm")}.csv");
 
             try
             {
