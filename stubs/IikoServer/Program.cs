@@ -15,14 +15,17 @@ namespace IikoServer
 {
     public static class Program
     {
+        /// <summary>The plugin's default IikoServerAdress and IikoServerPort.</summary>
+        const string DefaultUrl = "http://localhost:8081";
+
         // dotnet run --project stubs/IikoServer -- <sales file> <login> <password hash> [url]
         public static void Main(string[] args)
         {
-            Start(args[0], args[1], args[2], args.Length > 3 ? args[3] : "http://localhost:8081").WaitForShutdown();
+            Start(args[0], args[1], args[2], args.Length > 3 ? args[3] : DefaultUrl).WaitForShutdown();
         }
 
         /// <summary>Starts serving on the url; the sales file is a JSON array of sale lines keyed by OLAP field names.</summary>
-        public static WebApplication Start(string salesFile, string login, string passwordHash, string url = "http://localhost:8081")
+        public static WebApplication Start(string salesFile, string login, string passwordHash, string url = DefaultUrl)
         {
             var sales = JsonNode.Parse(File.ReadAllText(salesFile)).AsArray().Select(line => line.AsObject()).ToList();
             var tokens = new ConcurrentDictionary<string, bool>();
