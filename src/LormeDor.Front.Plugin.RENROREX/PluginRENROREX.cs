@@ -125,17 +125,23 @@ namespace LormeDor.Front.Plugin.RENROREX
                 //Getting API Token
                 var token = await ApiClient.GetToken();
 
-                var apiResultTimeIntervalReport = await ApiClient.GetOlap(dateFrom, dateTo, new List<string>
-                        { "CloseTime", "OpenDate.Typed" }, token, "TimeIntervalReport");
+                Responce apiResultTimeIntervalReport, apiResultDishReport, apiResultGeneralReport;
+                try
+                {
+                    apiResultTimeIntervalReport = await ApiClient.GetOlap(dateFrom, dateTo, new List<string>
+                            { "CloseTime", "OpenDate.Typed" }, token, "TimeIntervalReport");
 
-                var apiResultDishReport = await ApiClient.GetOlap(dateFrom, dateTo, new List<string>
-                        { "OpenDate.Typed", "DishGroup" }, token, "DishReport");
+                    apiResultDishReport = await ApiClient.GetOlap(dateFrom, dateTo, new List<string>
+                            { "OpenDate.Typed", "DishGroup" }, token, "DishReport");
 
-                var apiResultGeneralReport = await ApiClient.GetOlap(dateFrom, dateTo, new List<string>
-                        { "OpenDate.Typed" }, token, "GeneralReport");
-
-                // Releasing token to prevent locking maximum amount of simultaneous API sessions
-                await ApiClient.ReleaseToken(token);
+                    apiResultGeneralReport = await ApiClient.GetOlap(dateFrom, dateTo, new List<string>
+                            { "OpenDate.Typed" }, token, "GeneralReport");
+                }
+                finally
+                {
+                    // Releasing token to prevent locking maximum amount of simultaneous API sessions
+                    await ApiClient.ReleaseToken(token);
+                }
 
                 //Convert data to write in CSV file.
                 var generalReportToWrite = OlapConvertDataHelper.GeneralOlapToWrite(apiResultGeneralReport);

@@ -144,6 +144,22 @@ namespace LormeDor.Front.Plugin.RENROREX.Tests
         }
 
         [Fact]
+        public void Button_WhenAReportRequestFails_StillReleasesTheToken()
+        {
+            // An order still open has no close time: the plugin can't read the time interval report.
+            var openOrder = Sale(0, 11, "Bar", "order-1", 1, 80, 30, 0, 2);
+            openOrder.Remove("CloseTime");
+            using (var servers = new Servers(openOrder))
+            {
+                var (_, output) = FrontHostTests.RunFront($"1\n1\n{Day(0, "yyyy-MM-dd")}\n2\n{Day(0, "yyyy-MM-dd")}\nquit\n");
+
+                var text = FrontHostTests.WaitFor(output, "Error message from PluginRENROREX: Отчеты не были отправлены");
+                Assert.Contains("[INFO] Token was released", text);
+                Assert.Empty(servers.Mails());
+            }
+        }
+
+        [Fact]
         public void CafeSessionClosing_SendsTheReportsOfTheLastFiveDays()
         {
             using (var servers = new Servers(
