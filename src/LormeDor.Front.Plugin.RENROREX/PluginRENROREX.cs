@@ -91,8 +91,7 @@ namespace LormeDor.Front.Plugin.RENROREX
                 PluginContext.Log.Error("Incorrect date period is selected");
                 return;
             }
-            var volumeTask =  SendReport(textDateFrom, textDateTo);
-            await volumeTask;
+            await SendReport(textDateFrom, textDateTo);
         }
 
 
@@ -101,11 +100,10 @@ namespace LormeDor.Front.Plugin.RENROREX
             try
             {
                 
-                var dateFrom = (DateTime.Now.AddDays(-5)).ToString("yyyy-MM-dd");
+                var dateFrom = DateTime.Now.AddDays(-5).ToString("yyyy-MM-dd");
 
                 var dateTo = DateTime.Now.ToString("yyyy-MM-dd");
-                var volumeTask =  SendReport(dateFrom, dateTo);
-                await volumeTask;
+                await SendReport(dateFrom, dateTo);
             }
 
             catch (Exception e)
