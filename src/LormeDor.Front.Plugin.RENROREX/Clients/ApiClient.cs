@@ -171,10 +171,10 @@ namespace LormeDor.Front.Plugin.RENROREX.Clients
                     foreach (var nameGroup in Properties.Settings.Default.ExcludedRestGroups)
                         request.Filters.RestorauntGroup.Values.Add(nameGroup);
                 // Перевести запрос в объект для отправки на сервер
-                string products = Newtonsoft.Json.JsonConvert.SerializeObject(request);
-                PluginContext.Log.Info("REQUEST=========================================\n" + products);
+                string requestJson = Newtonsoft.Json.JsonConvert.SerializeObject(request);
+                PluginContext.Log.Info("REQUEST=========================================\n" + requestJson);
 
-                var data = new StringContent(products, Encoding.UTF8, "application/json");
+                var data = new StringContent(requestJson, Encoding.UTF8, "application/json");
                 using (HttpClient client = new HttpClient())
                 {
                     // Отправить запрос на сервер
